@@ -3,7 +3,7 @@
 # capacitor database (loaded from db/schema.sql) and its user capacitor/capacitor at 127.0.0.1.
 set -euo pipefail
 cd "$(dirname "$0")"
-if ! command -v mariadbd >/dev/null; then
+if ! dpkg -s mariadb-server >/dev/null 2>&1; then
   apt-get update
   DEBIAN_FRONTEND=noninteractive apt-get install -y mariadb-server
 fi
