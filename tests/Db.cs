@@ -69,12 +69,11 @@ namespace CapacitorTests
             return (process.ExitCode, error + (File.Exists(log) ? File.ReadAllText(log) : ""));
         }
 
-        public static string RunScoring(params string[] ip)
+        public static void RunScoring(params string[] ip)
         {
             (int code, string log) = Run(new[] { Connect }.Concat(ip).ToArray());
             Assert.True(code == 0, log);
             Assert.DoesNotContain("Error", log);
-            return log;
         }
     }
 }
