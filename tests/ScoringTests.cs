@@ -50,7 +50,10 @@ namespace CapacitorTests
                 INSERT INTO score_info_cu0_axis0 (rc_score, temp_score, ripple_score, sum_score, date_info, display_sum) VALUES (97, 100, 100, 97.6, '{LastMonth}', 1000);
                 UPDATE run_time_info SET run_time_cu0_axis0=10000; UPDATE asset SET runtime_old=500 WHERE number=1;
                 INSERT INTO rc_info_0 (rc_time1) VALUES (1000), (950);
-                INSERT INTO rc_origin (rc, runtime, runtime0, rc_name) VALUES (1000, 4500, 500, 'rc_info_0');");
+                INSERT INTO rc_origin (rc, runtime, runtime0, rc_name) VALUES (1000, 4500, 500, 'rc_info_0');
+                UPDATE score_info_cu0_rect SET date_info='{LastMonth}', rc_score=98, display_sum=1000;
+                UPDATE score_info_cu0_axis1 SET date_info='{LastMonth}', rc_score=98, display_sum=1000;
+                UPDATE run_time_info SET run_time_cu0_rect=10000, run_time_cu0_axis1=10000;");
 
             RunScoring("127.0.0.1");
 
@@ -60,6 +63,22 @@ namespace CapacitorTests
             double history = 100 * 1000 / 1045.0;
             Assert.Equal(new[] { 100, Math.Round(history, 6), Math.Round(100 * 950 / 1045.0, 6) }, Numbers("SELECT rc_score FROM score_info_cu0_axis0").Select(d => Math.Round(d, 6)));
             Assert.Equal(Math.Round(history * 0.8 + 20, 6), Math.Round(Numbers("SELECT sum_score FROM score_info_cu0_axis0 WHERE record_num=2")[0], 6));
+            // a first row below 100 is rescored too, with no earlier row to cap it
+            foreach (string unit in new[] { "rect", "axis1" })
+                Assert.Equal(new[] { Math.Round(history, 6), Math.Round(100 * 950 / 1045.0, 6) }, Numbers($"SELECT rc_score FROM score_info_cu0_{unit}").Select(d => Math.Round(d, 6)));
+        }
+
+        [Fact]
+        public void MonthlyBaseline_IsMadeOnceWhenOneProcessRunsTheProgramAgain()
+        {
+            Fresh($@"UPDATE score_info_cu0_axis0 SET date_info='{LastMonth}'; UPDATE run_time_info SET run_time_cu0_axis0=10000;
+                INSERT INTO rc_info_0 (rc_time1) VALUES (1000), (950);");
+
+            // as a host that keeps the program loaded runs it day after day
+            Assert.Equal(0, capacitor_alone_dll.Capacitor.Main(new[] { Connect, "127.0.0.1" }));
+            Assert.Equal(0, capacitor_alone_dll.Capacitor.Main(new[] { Connect, "127.0.0.1" }));
+
+            Assert.Single(Rows("SELECT * FROM rc_origin"));
         }
 
         [Fact]

@@ -87,6 +87,8 @@ namespace CalcuDisplay
                 Capacitor.sw.Flush();
             }
 
+            t_rc = DateTime.Now;
+            RC_cal_control = false;
             for (int cu = 0; cu < cu_num; cu++)
             {
                 if (ip[cu]!="" &&ip[cu] != null)
@@ -383,7 +385,7 @@ namespace CalcuDisplay
                                             {
                                                 Array.Resize(ref Rc_sco, num);
                                                 double new_rc_sco = (score_rc * (display_record / Cap_run0[cu])) / score_rc_scaling;
-                                                if (new_rc_sco > Rc_sco[num-2])
+                                                if (num > 1 && new_rc_sco > Rc_sco[num-2])
                                                 {
                                                     new_rc_sco = Rc_sco[num - 2];
                                                 }
@@ -437,7 +439,7 @@ namespace CalcuDisplay
                                                 {
                                                     Array.Resize(ref Rc_sco, num);
                                                     double new_rc_sco = (score_rc * (display_record / Cap_run0[cu])) / score_rc_scaling;
-                                                    if (new_rc_sco > Rc_sco[num - 2])
+                                                    if (num > 1 && new_rc_sco > Rc_sco[num - 2])
                                                     {
                                                         new_rc_sco = Rc_sco[num - 2];
                                                     }
