@@ -187,20 +187,17 @@ namespace drivedata
             }
             return CapEnergy;
         }
-        private static double Read_S7_float(Sharp7.S7Client ActiveClient, int axis_num, int para_num)
+        private static double Read_S7_float(S7Client ActiveClient, int axis_num, int para_num)
         {
             byte[] buffer = new byte[8];
-            ActiveClient.ReadDrvArea(axis_num, para_num, 0, 1, 8, buffer);
-            float Real = Sharp7.S7Drv.GetRealAt(buffer, 0);
-            return Real;
+            ActiveClient.ReadDrvArea(axis_num, para_num, 0, 1, S7DrvConsts.S7WLReal, buffer);
+            return S7Drv.GetRealAt(buffer, 0);
         }
-        private static int Read_S7_int(Sharp7.S7Client ActiveClient, int axis_num, int para_num)
+        private static int Read_S7_int(S7Client ActiveClient, int axis_num, int para_num)
         {
-            int return_value;
             byte[] buffer = new byte[4];
-            ActiveClient.ReadDrvArea(axis_num, para_num, 0, 1, 4, buffer);
-            return_value = S7.GetWordAt(buffer, 0);
-            return return_value;
+            ActiveClient.ReadDrvArea(axis_num, para_num, 0, 1, S7DrvConsts.S7WLWord, buffer);
+            return S7.GetWordAt(buffer, 0);
         }
     }
 }

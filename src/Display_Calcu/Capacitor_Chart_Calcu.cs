@@ -20,22 +20,22 @@ namespace Display_Calcu
             //连接数据库表名、执行sql语句等
 
             //各轴数据最新数据
-            int[][] each_max_num_array = new int[10][];
-            double[][] each_max_score_array = new double[10][];
-            double[][] each_maxtemp_array = new double[10][];
-            double[][] each_mintemp_array = new double[10][];
+            int[][] each_max_num_array = new int[Capacitor.CU_num][];
+            double[][] each_max_score_array = new double[Capacitor.CU_num][];
+            double[][] each_maxtemp_array = new double[Capacitor.CU_num][];
+            double[][] each_mintemp_array = new double[Capacitor.CU_num][];
 
-            double[][] each_time_span = new double[10][];
+            double[][] each_time_span = new double[Capacitor.CU_num][];
 
-            string[][] each_max_date_array = new string[10][];
-            string[][] each_max_score_date = new string[10][];
+            string[][] each_max_date_array = new string[Capacitor.CU_num][];
+            string[][] each_max_score_date = new string[Capacitor.CU_num][];
             //原始软件
-            double[][] each_M_Temp = new double[10][];
-            string[][] each_M_Latest_date = new string[10][];
+            double[][] each_M_Temp = new double[Capacitor.CU_num][];
+            string[][] each_M_Latest_date = new string[Capacitor.CU_num][];
             //新的
-            string[][] each_Latest_date = new string[10][];
+            string[][] each_Latest_date = new string[Capacitor.CU_num][];
 
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < Capacitor.CU_num; i++)
             {
                 each_max_num_array[i] = new int[6];
                 each_max_score_array[i] = new double[6];
@@ -52,7 +52,7 @@ namespace Display_Calcu
             }
 
 
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < Capacitor.CU_num; i++)
             {
                 if (ip[i] != "" && ip[i] != null)
                 {
@@ -78,7 +78,7 @@ namespace Display_Calcu
                     }
                 }
             }
-            for (int i = 0; i < 10; i++)
+            for (int i = 0; i < Capacitor.CU_num; i++)
             {
                 if (ip[i] != "" && ip[i] != null)
                 {
