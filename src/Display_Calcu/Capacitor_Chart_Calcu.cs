@@ -21,11 +21,11 @@ namespace Display_Calcu
 
             //各轴数据最新数据
             int[][] each_max_num_array = new int[Capacitor.CU_num][];
-            double[][] each_max_score_array = new double[Capacitor.CU_num][];
-            double[][] each_maxtemp_array = new double[Capacitor.CU_num][];
-            double[][] each_mintemp_array = new double[Capacitor.CU_num][];
+            double[][] each_rc_score_array = new double[Capacitor.CU_num][];
+            double[][] each_temp_score_array = new double[Capacitor.CU_num][];
+            double[][] each_ripple_score_array = new double[Capacitor.CU_num][];
 
-            double[][] each_time_span = new double[Capacitor.CU_num][];
+            double[][] each_sum_score_array = new double[Capacitor.CU_num][];
 
             string[][] each_max_date_array = new string[Capacitor.CU_num][];
             string[][] each_max_score_date = new string[Capacitor.CU_num][];
@@ -38,11 +38,11 @@ namespace Display_Calcu
             for (int i = 0; i < Capacitor.CU_num; i++)
             {
                 each_max_num_array[i] = new int[6];
-                each_max_score_array[i] = new double[6];
-                each_maxtemp_array[i] = new double[6];
-                each_mintemp_array[i] = new double[6];
+                each_rc_score_array[i] = new double[6];
+                each_temp_score_array[i] = new double[6];
+                each_ripple_score_array[i] = new double[6];
 
-                each_time_span[i] = new double[6];
+                each_sum_score_array[i] = new double[6];
 
                 each_max_date_array[i] = new string[6];
                 each_max_score_date[i] = new string[6];
@@ -62,10 +62,10 @@ namespace Display_Calcu
                         string tableName = "cu" + i + "_axis" + axis;
                         string sql = @"SELECT * FROM score_info_" + tableName + "  ORDER by record_num DESC LIMIT 0,1;";
                         Read_new_data(sql_connect, sql, out each_max_num_array[i][axis], out double[] NEW_info, out each_max_date_array[i][axis]);
-                        each_max_score_array[i][axis] = NEW_info[0];
-                        each_time_span[i][axis] = NEW_info[3];
-                        each_maxtemp_array[i][axis] = NEW_info[1];
-                        each_mintemp_array[i][axis] = NEW_info[2];
+                        each_rc_score_array[i][axis] = NEW_info[0];
+                        each_sum_score_array[i][axis] = NEW_info[3];
+                        each_temp_score_array[i][axis] = NEW_info[1];
+                        each_ripple_score_array[i][axis] = NEW_info[2];
                         //本次显示
                         if (each_max_num_array[i][axis] > 1)
                         {
@@ -83,13 +83,13 @@ namespace Display_Calcu
                 if (ip[i] != "" && ip[i] != null)
                 {
                     string table_name;
-                    string sql, sql1;
+                    string sql, latest_date;
                     for (int axis = 0; axis < 6; axis++)
                     {
                         table_name = "run_data_cu" + i + "_axis" + axis;
 
                         sql = @"select date_info from " + table_name + " ORDER by record_num DESC LIMIT 0,1";
-                        each_Latest_date[i][axis] = Read_temp_dateL(sql_connect, sql);
+                        each_Latest_date[i][axis] = Read_latest_date(sql_connect, sql);
                         if (each_Latest_date[i][axis] != "")
                         {
                             double[] NEW_temp_information = new double[7];
@@ -101,14 +101,14 @@ namespace Display_Calcu
                     //DC值展示
                     table_name = "dc_info_" + i;
                     sql = @"select r70_date from " + table_name + " ORDER by record_num DESC LIMIT 0,1";
-                    sql1 = Read_temp_dateL(sql_connect, sql);
-                    if (sql1 != "")
+                    latest_date = Read_latest_date(sql_connect, sql);
+                    if (latest_date != "")
                     {
                         double[] NEW_DC_max_information = new double[7];
                         double[] NEW_DC_min_information = new double[7];
                         string[] NEW_date_information = new string[7];
-                        Read_DC_data(sql_connect, table_name, sql1, out NEW_DC_min_information, out NEW_DC_max_information, out NEW_date_information);
-                        Write_DC_data(sql_connect, table_name, NEW_DC_min_information, NEW_DC_max_information, NEW_date_information);
+                        Read_DC_data(sql_connect, table_name, latest_date, out NEW_DC_max_information, out NEW_DC_min_information, out NEW_date_information);
+                        Write_DC_data(sql_connect, table_name, NEW_DC_max_information, NEW_DC_min_information, NEW_date_information);
                     }
                 }
             }
@@ -117,11 +117,11 @@ namespace Display_Calcu
         /// 获取本次显示数据的分数
         /// </summary>
         /// <param name="sql_conn"></param>
-        /// <param name="axis_name"></param>
-        static void Read_Score_data(MySqlConnection sql_conn, string axis_name, out double[] Score_info, out string[] date_info)
+        /// <param name="table_name"></param>
+        static void Read_Score_data(MySqlConnection sql_conn, string table_name, out double[] Score_info, out string[] date_info)
         {
 
-            string sql = @"SELECT date_info FROM  " + axis_name;
+            string sql = @"SELECT date_info FROM  " + table_name;
             MySqlCommand command = new(sql, sql_conn);
             sql_conn.Open();
             MySqlDataReader reader = command.ExecuteReader();
@@ -149,7 +149,7 @@ namespace Display_Calcu
                 date_info1 = date_info_array;
                 for (int i = date_info_array.Length - 1; i >= 0; i--)
                 {
-                    string sql2 = @"SELECT sum_score FROM  " + axis_name + "  where date_info=@date_info order by record_num desc LIMIT 0,1";
+                    string sql2 = @"SELECT sum_score FROM  " + table_name + "  where date_info=@date_info order by record_num desc LIMIT 0,1";
                     MySqlCommand command2 = new(sql2, sql_conn);
                     command2.Parameters.AddWithValue("@date_info", date_info_array[i]);
                     sql_conn.Open();
@@ -175,7 +175,7 @@ namespace Display_Calcu
                 }
                 for (int i = 6; i >= 0; i--)
                 {
-                    string sql2 = @"SELECT sum_score FROM  " + axis_name + "  where date_info=@date_info order by record_num desc LIMIT 0,1";
+                    string sql2 = @"SELECT sum_score FROM  " + table_name + "  where date_info=@date_info order by record_num desc LIMIT 0,1";
                     MySqlCommand command2 = new(sql2, sql_conn);
                     command2.Parameters.AddWithValue("@date_info", date_info2[i]);
                     sql_conn.Open();
@@ -199,15 +199,15 @@ namespace Display_Calcu
         /// 写入本次显示数据的分数
         /// </summary>
         /// <param name="sql_conn"></param>
-        /// <param name="axis_name"></param>
+        /// <param name="table_name"></param>
         /// <param name="score"></param>
         /// <param name="date_value"></param>
-        static void Write_Score_data(MySqlConnection sql_conn, string axis_name, double[] score, string[] date_value)
+        static void Write_Score_data(MySqlConnection sql_conn, string table_name, double[] score, string[] date_value)
         {
             sql_conn.Open();
             for (int i = 0; i < date_value.Length; i++)
             {
-                string sql = $"UPDATE {axis_name}" +
+                string sql = $"UPDATE {table_name}" +
                              $" SET `display_sum` = @display_sum" +
                              $", `display_date` = @display_date " +
                              $" WHERE (`record_num` = {i + 1})";
@@ -238,10 +238,10 @@ namespace Display_Calcu
             while (reader.Read())
             {
                 max_num_info = reader.GetInt32(0);
-                NEW_score_info[0] = reader.GetDouble(1);//time_span
-                NEW_score_info[1] = reader.GetDouble(2);//sum_score
-                NEW_score_info[2] = reader.GetDouble(3);//temp_max
-                NEW_score_info[3] = reader.GetDouble(4);//temp_min
+                NEW_score_info[0] = reader.GetDouble(1);//rc_score
+                NEW_score_info[1] = reader.GetDouble(2);//temp_score
+                NEW_score_info[2] = reader.GetDouble(3);//ripple_score
+                NEW_score_info[3] = reader.GetDouble(4);//sum_score
                 NEW_date_info = reader.GetString(5);
             }
             sql_conn.Close();
@@ -255,13 +255,13 @@ namespace Display_Calcu
         /// 获取最近7个日期的温度信息
         /// </summary>
         /// <param name="sql_conn"></param>
-        /// <param name="axis_name"></param>
-        static void Read_Temp_data(MySqlConnection sql_conn, string axis_name, string t2, out double[] inver_temp_info, out string[] date_info)
+        /// <param name="table_name"></param>
+        static void Read_Temp_data(MySqlConnection sql_conn, string table_name, string t2, out double[] inver_temp_info, out string[] date_info)
         {
             double[] temp_info = new double[7];
             string[] date_list = new string[7];
             DateTime dt1 = DateTime.Parse(t2);
-            string sql1 = "select distinct date_info from " + axis_name + " order by record_num DESC;";
+            string sql1 = "select distinct date_info from " + table_name + " order by record_num DESC;";
             sql_conn.Open();
             MySqlCommand command1 = new(sql1, sql_conn);
             MySqlDataReader reader1 = command1.ExecuteReader();
@@ -280,7 +280,7 @@ namespace Display_Calcu
             //以上获取了时间点
             for (int i = 0; i < date_list.Length; i++)
             {
-                string sql = "select max(r370_max) from " + axis_name + " where date_info=@date_info";
+                string sql = "select max(r370_max) from " + table_name + " where date_info=@date_info";
 
                 MySqlCommand command = new(sql, sql_conn);
                 command.Parameters.AddWithValue("@date_info", date_list[i]);
@@ -304,14 +304,14 @@ namespace Display_Calcu
         /// 获取最近7个日期的DC信息
         /// </summary>
         /// <param name="sql_conn"></param>
-        /// <param name="axis_name"></param>
-        static void Read_DC_data(MySqlConnection sql_conn, string axis_name, string t2, out double[] DC_max_info, out double[] DC_min_info, out string[] date_info)
+        /// <param name="table_name"></param>
+        static void Read_DC_data(MySqlConnection sql_conn, string table_name, string t2, out double[] DC_max_info, out double[] DC_min_info, out string[] date_info)
         {
             double[] DC_max = new double[7];
             double[] DC_min = new double[7];
 
             string[] date_list = new string[7];
-            string sql1 = "select distinct r70_date from " + axis_name + " order by record_num DESC;";
+            string sql1 = "select distinct r70_date from " + table_name + " order by record_num DESC;";
             sql_conn.Open();
             MySqlCommand command1 = new(sql1, sql_conn);
             MySqlDataReader reader1 = command1.ExecuteReader();
@@ -331,7 +331,7 @@ namespace Display_Calcu
             //以上获取了时间点
             for (int i = 0; i < date_list.Length; i++)
             {
-                string sql = "select max(r70_max),min(r70_min) from " + axis_name + " where r70_date=@r70_date";
+                string sql = "select max(r70_max),min(r70_min) from " + table_name + " where r70_date=@r70_date";
                 MySqlCommand command = new(sql, sql_conn);
                 command.Parameters.AddWithValue("@r70_date", date_list[i]);
                 sql_conn.Open();
@@ -355,15 +355,15 @@ namespace Display_Calcu
         /// 填写用户判断界面的温度信息
         /// </summary>
         /// <param name="sql_conn"></param>
-        /// <param name="axis_name"></param>
-        static void Write_temp_data(MySqlConnection sql_conn, string axis_name, double[] inver_temp_info, string[] date_value)
+        /// <param name="table_name"></param>
+        static void Write_temp_data(MySqlConnection sql_conn, string table_name, double[] inver_temp_info, string[] date_value)
         {
             sql_conn.Open();
             for (int i = 0; i < date_value.Length; i++)
             {
                 if (date_value[i] != null)
                 {
-                    string sql = $"UPDATE {axis_name}" +
+                    string sql = $"UPDATE {table_name}" +
                               $" SET `r370_max_display` = @r370_max_display" +
                               $", `r370_date_display` = @r370_date_display " +
                               $" WHERE (`record_num` = {i + 1})";
@@ -375,13 +375,13 @@ namespace Display_Calcu
             }
             sql_conn.Close();
         }
-        static void Write_DC_data(MySqlConnection sql_conn, string axis_name, double[] DC_max, double[] DC_min, string[] date_value)
+        static void Write_DC_data(MySqlConnection sql_conn, string table_name, double[] DC_max, double[] DC_min, string[] date_value)
         {
             sql_conn.Open();
             for (int i = 0; i < date_value.Length; i++)
             {
                 {
-                    string sql = $"UPDATE {axis_name}" +
+                    string sql = $"UPDATE {table_name}" +
                               $" SET `r70_min_display` = @r70_min_display" +
                               $", `r70_max_display` = @r70_max_display" +
                               $", `r70_date_display` = @r70_date_display " +
@@ -402,18 +402,18 @@ namespace Display_Calcu
         /// <param name="sql_conn"></param>
         /// <param name="sql"></param>
         /// <returns></returns>
-        static string Read_temp_dateL(MySqlConnection sql_conn, string sql)
+        static string Read_latest_date(MySqlConnection sql_conn, string sql)
         {
             MySqlCommand command = new(sql, sql_conn);
             sql_conn.Open();
             MySqlDataReader reader = command.ExecuteReader();
-            string sql1 = "";
+            string latest_date = "";
             while (reader.Read())
             {
-                sql1 = reader.GetString(0);
+                latest_date = reader.GetString(0);
             }
             sql_conn.Close();
-            return sql1;
+            return latest_date;
         }
 
     }
