@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text;
 using MySql.Data.MySqlClient;
 using capacitor_alone_dll;
 using Capacitor_algorithm;
@@ -26,8 +25,8 @@ namespace CalcuDisplay
         {
             //String for reading and updating database
             String connect_string_drvie = Capacitor.connect_string_drvie;
-            MySql.Data.MySqlClient.MySqlConnection conn_drive = new MySqlConnection(connect_string_drvie);
-            MySql.Data.MySqlClient.MySqlConnection conn_drive_2 = new MySqlConnection(connect_string_drvie);
+            MySqlConnection conn_drive = new MySqlConnection(connect_string_drvie);
+            MySqlConnection conn_drive_2 = new MySqlConnection(connect_string_drvie);
 
             double[] ripple_factor = new double[cu_num];
 
@@ -38,7 +37,7 @@ namespace CalcuDisplay
 
             double[] Cap_run0 = new double[cu_num];
             double[] Cap_run1 = new double[cu_num];
-            double[] run_time = new double[cu_num];
+            double[] rc_base = new double[cu_num];
 
             double[][] max_temp = new double[cu_num][];
             string[][] max_temp_date = new string[cu_num][];
@@ -226,11 +225,11 @@ namespace CalcuDisplay
                             {                               
                                 string rc_name = "rc_info_" + cu.ToString();
                                 String sql_Rc_original = "SELECT rc_base FROM  rc_base where rc_name='" + rc_name + "'  ORDER by id DESC LIMIT 0,1;";
-                                run_time[cu] = Read_rc_data(conn_drive, sql_Rc_original);
+                                rc_base[cu] = Read_rc_data(conn_drive, sql_Rc_original);
 
-                                if (run_time[cu] >= Cap_run0[cu])
+                                if (rc_base[cu] >= Cap_run0[cu])
                                 {
-                                    Cap_run0[cu] = run_time[cu];
+                                    Cap_run0[cu] = rc_base[cu];
                                     Score1_Write = true;
                                 }
 

@@ -1,5 +1,3 @@
-using System.Linq.Expressions;
-
 namespace Sharp7;
 
 public static class S7NckConsts
