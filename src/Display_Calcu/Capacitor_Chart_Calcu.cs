@@ -69,10 +69,8 @@ namespace Display_Calcu
                         //本次显示
                         if (each_max_num_array[i][axis] > 1)
                         {
-                            double[] NEW_Score_information = new double[7];
-                            string[] NEW_date_information = new string[7];
                             string table_name = "score_info_cu" + i + "_axis" + axis;
-                            Read_Score_data(sql_connect, table_name, out NEW_Score_information, out NEW_date_information);
+                            Read_Score_data(sql_connect, table_name, out double[] NEW_Score_information, out string[] NEW_date_information);
                             Write_Score_data(sql_connect, table_name, NEW_Score_information, NEW_date_information);
                         }
                     }
@@ -92,9 +90,7 @@ namespace Display_Calcu
                         each_Latest_date[i][axis] = Read_latest_date(sql_connect, sql);
                         if (each_Latest_date[i][axis] != "")
                         {
-                            double[] NEW_temp_information = new double[7];
-                            string[] NEW_date_information = new string[7];
-                            Read_Temp_data(sql_connect, table_name, each_Latest_date[i][axis], out NEW_temp_information, out NEW_date_information);
+                            Read_Temp_data(sql_connect, table_name, each_Latest_date[i][axis], out double[] NEW_temp_information, out string[] NEW_date_information);
                             Write_temp_data(sql_connect, table_name, NEW_temp_information, NEW_date_information);
                         }
                     }
@@ -104,10 +100,7 @@ namespace Display_Calcu
                     latest_date = Read_latest_date(sql_connect, sql);
                     if (latest_date != "")
                     {
-                        double[] NEW_DC_max_information = new double[7];
-                        double[] NEW_DC_min_information = new double[7];
-                        string[] NEW_date_information = new string[7];
-                        Read_DC_data(sql_connect, table_name, latest_date, out NEW_DC_max_information, out NEW_DC_min_information, out NEW_date_information);
+                        Read_DC_data(sql_connect, table_name, latest_date, out double[] NEW_DC_max_information, out double[] NEW_DC_min_information, out string[] NEW_date_information);
                         Write_DC_data(sql_connect, table_name, NEW_DC_max_information, NEW_DC_min_information, NEW_date_information);
                     }
                 }
@@ -126,7 +119,7 @@ namespace Display_Calcu
             sql_conn.Open();
             MySqlDataReader reader = command.ExecuteReader();
             double[] score_info = new double[7];
-            string[] date_info1 = new string[7];
+            string[] date_info1;
             string[] date_info2 = new string[7];
             List<string> date_info_list = new();
 
@@ -259,7 +252,6 @@ namespace Display_Calcu
         static void Read_Temp_data(MySqlConnection sql_conn, string table_name, string t2, out double[] inver_temp_info, out string[] date_info)
         {
             double[] temp_info = new double[7];
-            string[] date_list = new string[7];
             DateTime dt1 = DateTime.Parse(t2);
             string sql1 = "select distinct date_info from " + table_name + " order by record_num DESC;";
             sql_conn.Open();
@@ -276,7 +268,7 @@ namespace Display_Calcu
                 }
             }
             sql_conn.Close();
-            date_list = timeList.ToArray();
+            string[] date_list = timeList.ToArray();
             //以上获取了时间点
             for (int i = 0; i < date_list.Length; i++)
             {
@@ -310,7 +302,6 @@ namespace Display_Calcu
             double[] DC_max = new double[7];
             double[] DC_min = new double[7];
 
-            string[] date_list = new string[7];
             string sql1 = "select distinct r70_date from " + table_name + " order by record_num DESC;";
             sql_conn.Open();
             MySqlCommand command1 = new(sql1, sql_conn);
@@ -327,7 +318,7 @@ namespace Display_Calcu
                 }
             }
             sql_conn.Close();
-            date_list = timeList.ToArray();
+            string[] date_list = timeList.ToArray();
             //以上获取了时间点
             for (int i = 0; i < date_list.Length; i++)
             {
